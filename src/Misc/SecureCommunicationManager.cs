@@ -100,7 +100,7 @@ namespace Quaretix.InShop.Misc
 
 			if (sender is HttpWebRequest httpWebRequest)
 			{
-				string host = httpWebRequest.Host;
+				string host = httpWebRequest.RequestUri.Host;
 				if (!string.IsNullOrEmpty(host))
 				{
 					var val = CertificateValidityEnum.unknown;

@@ -86,7 +86,7 @@ namespace Quaretix.InShop.Misc.Utils
                 {
                     // Monitor locks are re-entrant, so reading LastError while this lock is held
                     // does not deadlock.
-                    return "CountFileForDownload(" + _cFile + ") Success(" + CountFileDownloadedWithSuccess +
+                    return "CountFileForDownload(" + CountFileForDownload + ") Success(" + CountFileDownloadedWithSuccess +
                 ") Error(" + CountFileDownloadedWithError + ") LastError: " + LastError;
                 }
         } }

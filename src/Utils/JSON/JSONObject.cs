@@ -119,6 +119,7 @@ namespace Quaretix.InShop.Utils.JSON
 				if (value is Dictionary<string, object>)
 					value = new JSONObject((Dictionary<string, Object>)value);
 				_items.Add(key, value);
+				_keys.Add(key);
 			}
 		}
 
@@ -504,7 +505,7 @@ namespace Quaretix.InShop.Utils.JSON
 				string strItem = itemToString(itemKey, _items[itemKey], indentLevel + 1, options);
 				if (!string.IsNullOrEmpty(strItems))
 					strItems += ", ";
-				if ((_options != null) && (!_options.OneLineString) && !oneItem)
+				if ((options != null) && (!options.OneLineString) && !oneItem)
 					strItems += "\r\n";
 				strItems += strItem;
 			}
@@ -513,7 +514,7 @@ namespace Quaretix.InShop.Utils.JSON
 				retValue += currIndent;
 			retValue += "{ ";
 			retValue += strItems;
-			if ((_options != null) && (!_options.OneLineString) && !oneItem)
+			if ((options != null) && (!options.OneLineString) && !oneItem)
 				retValue += "\r\n" + currIndent;
 			retValue+= "}";
 			return retValue;
