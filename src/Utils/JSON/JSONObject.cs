@@ -922,8 +922,8 @@ namespace Quaretix.InShop.Utils.JSON
 			{
 				int indexOfDot = name.IndexOf('.');
 				string firstPart = name.Substring(0, indexOfDot);
-				string remaining = name.Substring(indexOfDot+1);
-				object item = GetValue(firstPart);
+				string remaining = name.Substring(indexOfDot+1) + (indexer.HasValue ? "[" + indexer + "]" : "");
+				object item = GetValue(firstPart, ignoreCase);
 				if (item is JSONObject)
 				{
 					JSONObject jObject = item as JSONObject;

@@ -389,14 +389,14 @@ namespace Quaretix.InShop.Utils.JSON
                                 switch (token.Value[0])
                                 {
                                     case '{':
-                                        string objectPath = parentPath + "/" + key;
+                                        string objectPath = parentPath + "/" + key.Trim('"');
                                         JSONObject obj = readObject(tokenizer, objectPath, onProgress);
                                         value = obj;
                                         RaiseOnProgress(objectPath, obj, -1, onProgress);
                                         currentValue = "JSONObject";
                                         break;
                                     case '[':
-                                        string arrayPath = parentPath + "/" + key;
+                                        string arrayPath = parentPath + "/" + key.Trim('"');
                                         value = readArray(tokenizer, arrayPath, onProgress);
                                         currentValue = string.Empty;
                                         break;
