@@ -34,7 +34,7 @@ namespace Quaretix.InShop.Utils
         public static string GetNodeValueWithAttr(XmlNode ParentNode, string name, string AttrName,
        string AttrValue)
         {
-            return (string)GetNodeValue(ParentNode, name, typeof(string));
+            return (string)GetNodeValueWithAttr(ParentNode, name, AttrName, AttrValue, typeof(string), null);
 
         }
 
