@@ -942,7 +942,7 @@ namespace Quaretix.InShop.Utils
 
         public static string DateTimeToSql(DateTime Value)
         {
-            if (Value < SqlDateTime.MinValue)
+            if (Value < SqlDateTime.MinValue.Value)
                 Value = SqlDateTime.MinValue.Value;
 
             return "{" +
