@@ -389,7 +389,7 @@ namespace Quaretix.InShop.Utils
                 bool isEasterFriday = easternMon.Date.AddDays(-3).Date == Date.Date;
                 bool isWhiteMonday = easternMon.Date.AddDays(49).Date == Date.Date;
                 bool isCorpusChristy = easternMon.Date.AddDays(59).Date == Date.Date;
-                bool isAscensionDay = easternMon.Date.AddDays(39).Date == Date.Date;
+                bool isAscensionDay = easternMon.Date.AddDays(38).Date == Date.Date;
                 res = isEasterMonday && _IsEasternMondayFree || isEasterFriday && _IsEasternFridayFree || isWhiteMonday && IsWhiteMondayFree || isCorpusChristy && IsCorpusChristyFree || isAscensionDay && IsAscensionDayFree;
             }
             if (!res && _holidayWeekdaysInMonths != null)
