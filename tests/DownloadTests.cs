@@ -95,7 +95,9 @@ namespace Quaretix.InShop.Utils.Tests
             }
             string dirA = Path.Combine(_dir, "a"), dirB = Path.Combine(_dir, "b");
 
+            Assert.False(downloader.IsDownloadCalled);
             string first = downloader.Download(_server.BaseUrl + "img/12.jpg", dirA, "one");
+            Assert.True(downloader.IsDownloadCalled);
             Assert.Equal(Path.Combine(dirA, "12.jpg"), first);
             Assert.Equal(first, downloader.Download(_server.BaseUrl + "img/12.jpg", dirB, "two"));
             Assert.Equal(Path.Combine(dirA, "p.png"), downloader.Download(new Uri(_server.BaseUrl + "png"), dirA, "p.png", FileDownloader.eDownloadType.WebRequest_Async, 5000, "three"));

@@ -156,6 +156,7 @@ namespace Quaretix.InShop.Misc.Utils
             if (!Directory.Exists(directoryPath)) Directory.CreateDirectory(directoryPath);
             lock (_lock)
             {
+                _IsDownloadCalled = true;
                 if (!_htFiles.ContainsKey(uri.AbsoluteUri))
                 {
 
