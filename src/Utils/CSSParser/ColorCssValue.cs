@@ -18,10 +18,7 @@ namespace Quaretix.InShop.Utils.CSSParser
         public ColorCssValue(string cssText)
         {
             RawValue = cssText.Trim();
-            string text = RawValue;
-            if (text.Length == 4 && text[0] == '#')
-                text = new string(new[] { '#', text[1], text[1], text[2], text[2], text[3], text[3] });
-            Color = ColorTranslator.FromHtml(text);
+            Color = ColorTranslator.FromHtml(RawValue);
         }
 
         public string RawValue { get; private set; }
