@@ -60,12 +60,9 @@ namespace Quaretix.InShop.Utils
             if (c == '\r' || c == '\n')
             {
                 pos += (c == '\r' && peek(1) == '\n') ? 2 : 1;
-                line++;
-                column = 1;
-                return new Token(TokenKind.EOL, text.Substring(start, pos - start), startLine, startColumn);
+                kind = TokenKind.EOL;
             }
-
-            if (c == ' ' || c == '\t')
+            else if (c == ' ' || c == '\t')
             {
                 while (pos < text.Length && (text[pos] == ' ' || text[pos] == '\t'))
                     pos++;
@@ -124,7 +121,7 @@ namespace Quaretix.InShop.Utils
         }
 
         /// <summary>
-        /// Moves line and column past a token's text; a quoted string may span lines.
+        /// Moves line and column past a token's text: a line end, or a quoted string spanning lines.
         /// </summary>
         private void advancePosition(string value)
         {
