@@ -30,7 +30,7 @@ namespace Quaretix.InShop.Utils.Tests
         [Fact]
         public void ParsesStringEscapesNumbersAndLiterals()
         {
-            JSONObject json = JSONParser.Parse2("{\"s\": \"a\\\"b\\\\c\\/d\\ne\\tf\\u0041\\u010D\", \"i\": 7, \"l\": 12345678901, \"n\": -5, \"e\": 1.5e3, \"t\": true, \"f\": false, \"z\": null}");
+            JSONObject json = JSONParser.Parse2("{\"s\": \"a\\\"b\\\\c\\/d\\ne\\tf\\u0041\\u010D\", \"i\": 7, \"l\": 12345678901, \"n\": -5, \"e\": 1.5e3, \"t\": true, \"f\": false, \"z\": null, \"c\": \"x\\by\\fz\", \"u\": \"\\ud83d\\ude00\"}");
 
             Assert.Equal("a\"b\\c/d\ne\tfAč", json["s"]);
             Assert.Equal(7, json["i"]);
@@ -40,6 +40,8 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal(true, json["t"]);
             Assert.Equal(false, json["f"]);
             Assert.Null(json["z"]);
+            Assert.Equal("x\by\fz", json["c"]);
+            Assert.Equal("\U0001F600", json["u"]);
         }
 
         [Fact]
@@ -232,6 +234,11 @@ namespace Quaretix.InShop.Utils.Tests
             XmlNode node = json.ToXmlNode(doc, "ROOT");
             Assert.Equal("ROOT", node.Name);
             Assert.Equal("1", node.SelectSingleNode("child/n").InnerText);
+
+            var list = new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("rows", new[] { json, json }) };
+            XmlDocument rows = new JSONObject(list).ToXmlDocument();
+            Assert.Equal(2, rows.SelectNodes("/DATA/rows/rows_value").Count);
+            Assert.Equal("x", rows.SelectSingleNode("/DATA/rows/rows_value/name").InnerText);
         }
 
         [Fact]

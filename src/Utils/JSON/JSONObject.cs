@@ -347,6 +347,10 @@ namespace Quaretix.InShop.Utils.JSON
 					return "\n";
 				case 't':
 					return "\t";
+				case 'b':
+					return "\b";
+				case 'f':
+					return "\f";
 				default:
 					return "\\" + c.ToString();
 			}
@@ -365,9 +369,8 @@ namespace Quaretix.InShop.Utils.JSON
 					// convert hex to byte
 					byte bHigh = HexToByte(highByte);
 					byte bLow = HexToByte(lowByte);
-					byte[] unicodeBytes = { bLow, bHigh };
-					// extract string
-					string str = Encoding.Unicode.GetString(unicodeBytes);
+					// the UTF-16 unit itself, so that an escaped surrogate pair stays whole
+					string str = ((char)((bHigh << 8) | bLow)).ToString();
 					return str;
 				}
 			}
@@ -768,7 +771,7 @@ namespace Quaretix.InShop.Utils.JSON
 				if (itemValue != null)
 				{
 					Type type = itemValue.GetType();
-					if (type == typeof(object[]))
+					if (itemValue is object[])
 					{
 						foreach (object childValue in (object[])itemValue)
 						{
