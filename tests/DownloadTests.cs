@@ -81,16 +81,17 @@ namespace Quaretix.InShop.Utils.Tests
         {
             var downloader = new FileDownloader { AsyncMode = asyncMode };
             var completed = new ConcurrentBag<object>();
+            var addresses = new ConcurrentBag<string>();
             int queued = 0, finished = 0;
             downloader.DownloadFilesCountChanged += (s, e) => Interlocked.Increment(ref queued);
             if (asyncMode)
             {
-                downloader.OnFileCompletedAsync += (s, e) => { completed.Add(e.UserData ?? e.Url); return Task.CompletedTask; };
+                downloader.OnFileCompletedAsync += (s, e) => { completed.Add(e.UserData ?? e.Url); addresses.Add(e.Url); return Task.CompletedTask; };
                 downloader.DownloadedFilesCountChangedAsync += (s, e) => { Interlocked.Increment(ref finished); return Task.CompletedTask; };
             }
             else
             {
-                downloader.OnFileCompleted += (s, e) => completed.Add(e.UserData ?? e.Url);
+                downloader.OnFileCompleted += (s, e) => { completed.Add(e.UserData ?? e.Url); addresses.Add(e.Url); };
                 downloader.DownloadedFilesCountChanged += (s, e) => Interlocked.Increment(ref finished);
             }
             string dirA = Path.Combine(_dir, "a"), dirB = Path.Combine(_dir, "b");
@@ -125,10 +126,12 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Contains("one", completed);
             Assert.Contains("three", completed);
             Assert.Equal(asyncMode, completed.Contains("two"));
+            Assert.Contains(_server.BaseUrl + "png", addresses);
 
-            string error = Assert.Single(downloader.GetErrors());
-            Assert.StartsWith("Download file from \"" + _server.BaseUrl + "missing/x.jpg", error);
-            Assert.Single(downloader.Errors);
+            List<string> errors = downloader.GetErrors();
+            Assert.Equal(2, errors.Count);
+            Assert.Contains(errors, e => e.StartsWith("Download file from \"" + _server.BaseUrl + "missing/x.jpg"));
+            Assert.Contains(_server.BaseUrl + "missing/y", downloader.Errors.Keys);
             Assert.Contains("404", downloader.LastError);
             Assert.Equal("CountFileForDownload(5) Success(3) Error(2) LastError: " + downloader.LastError, downloader.StrActualState);
         }
@@ -145,6 +148,9 @@ namespace Quaretix.InShop.Utils.Tests
             var abort = new Abort();
             downloader.AbortRequest = abort;
             downloader.Download(_server.BaseUrl + "slow", _dir);
+            var other = new FileDownloader();
+            other.Download(_server.BaseUrl + "png", Path.Combine(_dir, "other"));
+            Assert.True(other.WaitingForAllDownloaded(TimeSpan.FromSeconds(20)));
             Assert.False(downloader.IsAllDownloaded());
             Assert.False(downloader.WaitingForAllDownloaded(TimeSpan.FromMilliseconds(10)));
             Assert.False(await downloader.WaitForAllDownloadedAsync(TimeSpan.FromMilliseconds(200)));

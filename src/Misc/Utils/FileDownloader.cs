@@ -58,10 +58,10 @@ namespace Quaretix.InShop.Misc.Utils
         private bool _Async = false;
         private bool _IsDownloadCalled = false;
         /// <summary>
-        /// This field is static, so every FileDownloader instance shares one wait handle. It starts
-        /// signalled, is reset when a download is queued, and is set again when the counts meet.
+        /// Each FileDownloader waits on its own handle. It starts signalled, is reset when a
+        /// download is queued, and is set again when the counts meet.
         /// </summary>
-        private static ManualResetEvent _AllDonwloaded = new System.Threading.ManualResetEvent(true);
+        private ManualResetEvent _AllDonwloaded = new System.Threading.ManualResetEvent(true);
         public FileDownloader()
         {
         }
@@ -398,6 +398,7 @@ namespace Quaretix.InShop.Misc.Utils
         {
             Exception Error = null;
             object userData = null;
+            string URL = null;
             try
             {
                 DownloadAsyncObject downObject =
@@ -405,6 +406,7 @@ namespace Quaretix.InShop.Misc.Utils
                 userData = downObject.UserData;
 
                 WebRequest webRequest = (WebRequest)downObject.Object1;
+                URL = webRequest.RequestUri.ToString();
                 string filePath = (string)downObject.Object2;
 
                 WebResponse webResponse = webRequest.EndGetResponse(asyncResult);
@@ -423,12 +425,10 @@ namespace Quaretix.InShop.Misc.Utils
             {
                 Error = ex;
             }
-            // A null address is passed, so failures from this path update the counters and
-            // _lastError but are not added to Errors.
             if (_Async)
-                await DownloadCompletedAsync(Error, false, null, userData);
+                await DownloadCompletedAsync(Error, false, URL, userData);
             else
-                DownloadCompleted(Error, false, null, userData);
+                DownloadCompleted(Error, false, URL, userData);
         }
 
         public bool IsAllDownloaded()
