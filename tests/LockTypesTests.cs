@@ -42,6 +42,11 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal(start.AddHours(1).AddSeconds(1).AddTicks(6), time.DateTime);
             Assert.Equal(DateTime.MinValue, new LockDateTime().DateTime);
             Assert.Equal(start, new LockDateTime(start.Ticks).DateTime);
+            time = new LockDateTime(start);
+            time.AddHours(1000);
+            Assert.Equal(new DateTime(2024, 2, 11, 16, 0, 0), time.DateTime);
+            time.SubHours(720);
+            Assert.Equal(new DateTime(2024, 1, 12, 16, 0, 0), time.DateTime);
         }
 
         [Fact]

@@ -164,6 +164,8 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.EndsWith(new TracedException("x").StackTrace, StaticFunctions.ExceptionToString(new TracedException("x"), false, false));
 
             Assert.Equal(7, StaticFunctions.ReadValueByReflection<int>(new Holder { Inner = new Holder { Code = 7 } }, "Inner.Code"));
+            var win32 = new System.ComponentModel.Win32Exception(5, "denied");
+            Assert.Equal("Win32Exception:denied,ErrorCode:" + win32.ErrorCode, StaticFunctions.ExceptionToString(win32, false, false));
             Assert.True(StaticFunctions.IsAncestorType(typeof(ArgumentNullException), typeof(Exception)));
             Assert.False(StaticFunctions.IsAncestorType(typeof(Exception), typeof(ArgumentException)));
             Assert.Contains("WritesExceptionTexts", StaticFunctions.StackSnapshot(1));
@@ -191,7 +193,9 @@ namespace Quaretix.InShop.Utils.Tests
         public void FormatsAndChecksValues()
         {
             Assert.Equal("2 d 3:04:05", StaticFunctions.FormatDuration(new TimeSpan(2, 3, 4, 5)));
+            Assert.Equal("1 d 0:00:00", StaticFunctions.FormatDuration(TimeSpan.FromDays(1)));
             Assert.Equal("1:30:00", StaticFunctions.FormatDuration(TimeSpan.FromMinutes(90)));
+            Assert.Equal("1:00:00", StaticFunctions.FormatDuration(TimeSpan.FromHours(1)));
             Assert.Equal("1:15", StaticFunctions.FormatDuration(TimeSpan.FromSeconds(75)));
             Assert.Equal("0:05,5", StaticFunctions.FormatDuration(TimeSpan.FromSeconds(5.5)));
             Assert.EndsWith(" ms", StaticFunctions.FormatDuration(TimeSpan.FromMilliseconds(500)));

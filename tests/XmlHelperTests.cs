@@ -11,8 +11,8 @@ namespace Quaretix.InShop.Utils.Tests
         static XmlElement Root()
         {
             var doc = new XmlDocument();
-            doc.LoadXml("<root><order id='5' Paid='1' kind='topright' bad='x' empty=''><total>12.5</total>"
-                + "<item type='a'>A</item><item type='b'>B</item></order><alt>x</alt></root>");
+            doc.LoadXml("<root><order id='5' Paid='1' shown='True' kind='topright' bad='x' empty=''><total>12.5</total>"
+                + "<item type='a'>A</item><item type='b'>B</item></order><alt>x</alt><visible>True</visible></root>");
             return doc.DocumentElement;
         }
 
@@ -25,6 +25,8 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal(12.5, StaticFunctions.GetNodeValue(root, "order/total", typeof(double)));
             Assert.Equal(5, StaticFunctions.GetNodeValue(root, "order/@id", 0));
             Assert.True(StaticFunctions.GetAttributeValue(order, "paid", false));
+            Assert.True(StaticFunctions.GetAttributeValue(order, "shown", false));
+            Assert.True(StaticFunctions.GetNodeValue(root, "visible", false));
             Assert.Equal(EnumAddTextPosition.TOPRIGHT, StaticFunctions.GetAttributeValue(order, "kind", typeof(EnumAddTextPosition), EnumAddTextPosition.CENTER));
             Assert.Equal("B", StaticFunctions.GetNodeValueWithAttr(root, "order/item", "type", "B"));
             Assert.Equal("x", StaticFunctions.GetNodeValue(root, "alt"));

@@ -1118,7 +1118,7 @@ namespace Quaretix.InShop.Utils
             for (int i = 0; i < items.Length; i++)
             {
                 fi = o.GetType().GetField(items[i], BindingFlags.Public | BindingFlags.Instance | BindingFlags.GetField | BindingFlags.GetProperty | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
-                o = fi.GetValue(o);
+                o = fi != null ? fi.GetValue(o) : o.GetType().GetProperty(items[i], BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy).GetValue(o);
             }
             return (ResultType)o;
         }
@@ -1955,7 +1955,7 @@ namespace Quaretix.InShop.Utils
             string Result = string.Empty;
             try
             {
-                if (value.TotalDays > 1)
+                if (value.TotalDays >= 1)
                 {
                     Result += Math.Floor(value.TotalDays).ToString() + " d";
                     Result += " ";
@@ -1963,7 +1963,7 @@ namespace Quaretix.InShop.Utils
                 }
                 else
                 {
-                    if (value.TotalHours > 1)
+                    if (value.TotalHours >= 1)
                         Result = value.ToString(@"h\:mm\:ss");
                     else if (value.TotalSeconds > 10)
                         Result = value.ToString(@"m\:ss");

@@ -25,7 +25,7 @@ namespace Quaretix.InShop.Utils
 
             switch (Type.GetTypeCode(type))
             {
-                case TypeCode.Boolean: return XmlConvert.ToBoolean(value);
+                case TypeCode.Boolean: return XmlConvert.ToBoolean(value.ToLowerInvariant());
                 case TypeCode.Byte: return XmlConvert.ToByte(value);
                 case TypeCode.SByte: return XmlConvert.ToSByte(value);
                 case TypeCode.Int16: return XmlConvert.ToInt16(value);

@@ -53,12 +53,12 @@ namespace Quaretix.InShop.Misc.LockTypes
 
 		public void AddHours(int hours)
 		{
-			_ = Interlocked.Add(ref _value, hours * 60 * 60 * 1000 * C_ms1);
+			_ = Interlocked.Add(ref _value, (long)hours * 60 * 60 * 1000 * C_ms1);
 		}
 
 		public void SubHours(int hours)
 		{
-			_ = Interlocked.Add(ref _value, hours * 60 * 60 * 1000 * C_ms1 * -1);
+			_ = Interlocked.Add(ref _value, (long)hours * 60 * 60 * 1000 * C_ms1 * -1);
 		}
 
 		public void AddMilliseconds(int milliseconds)
