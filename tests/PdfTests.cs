@@ -46,6 +46,23 @@ namespace Quaretix.InShop.Utils.Tests
 
         static int Count(string text, string op) => Regex.Matches(text, @"\b" + op + @"\b").Count;
 
+        static double Number(Group group) => double.Parse(group.Value, System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>Where each text line starts (x, y in points from the bottom): Td moves relative to the line before, within BT ... ET.</summary>
+        static double[][] TextPositions(string content)
+        {
+            var result = new System.Collections.Generic.List<double[]>();
+            double x = 0, y = 0;
+            foreach (Match m in Regex.Matches(content, @"\bBT\b|([-\d.]+) ([-\d.]+) Td\b"))
+            {
+                if (m.Value == "BT")
+                    x = y = 0;
+                else
+                    result.Add(new[] { x += Number(m.Groups[1]), y += Number(m.Groups[2]) });
+            }
+            return result.ToArray();
+        }
+
         [Fact]
         public void MakesPdfFromHtmlAndStampsText()
         {
@@ -98,20 +115,30 @@ namespace Quaretix.InShop.Utils.Tests
                 Position = EnumAddTextPosition.BOTTOMRIGHT, OnPages = EnumAddTextOnPages.LAST, UseBackground = true,
                 BackgroundColor = Color.Yellow, ShiftX = -10, Font = new Font("DejaVu Sans", 12, FontStyle.Bold),
             });
+            texts.Add("a|middle line|b", new AddPdfTextSetting { OnPages = EnumAddTextOnPages.LAST, UseBackground = true });
+            texts.Add("middle line", new AddPdfTextSetting { OnPages = EnumAddTextOnPages.LAST });
 
             string[] pages = PageContents(PdfUtils.writeToPdf(path, new AddPdfTextsWithSetting(texts)));
 
             Assert.Equal(3, Count(pages[0], "Tj"));
             Assert.Contains("1 0 0 rg", pages[0]);
             Assert.DoesNotContain(" re", pages[0]);
-            Assert.Equal(1, Count(pages[1], "Tj"));
+            Assert.Equal(5, Count(pages[1], "Tj"));
             Assert.Contains(" re", pages[1]);
             Assert.Contains("1 1 0 rg", pages[1]);
 
-            double[] Positions(string content) => Regex.Matches(content, @"([-\d.]+) ([-\d.]+) Td").Cast<Match>().Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            double leftX = Positions(pages[0]).First();
-            Assert.InRange(leftX, 56, 58);
-            Assert.True(Positions(pages[1]).Last() > 300);
+            Assert.InRange(TextPositions(pages[0])[0][0], 56, 58);
+            double[][] lines = TextPositions(pages[1]);
+            Assert.True(lines[0][0] > 300);
+
+            // Three centred lines: the middle one sits where one centred line does, and the background
+            // (3 pt around the text) is the longest line wide and three lines high, centred on the page.
+            Assert.Equal(lines[4][1], lines[2][1], 1);
+            double step = lines[1][1] - lines[2][1];
+            Match box = Regex.Matches(pages[1], @"([-\d.]+) ([-\d.]+) ([-\d.]+) ([-\d.]+) re\b").Cast<Match>().Last();
+            Assert.Equal(lines[2][0] - 3, Number(box.Groups[1]), 1);
+            Assert.Equal(3 * step + 6, Number(box.Groups[4]), 1);
+            Assert.Equal(421, Number(box.Groups[2]) + Number(box.Groups[4]) / 2, 1);
         }
 
         [Fact]

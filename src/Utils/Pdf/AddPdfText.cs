@@ -485,7 +485,7 @@ namespace Quaretix.InShop.Utils.Pdf
 			return result;
 		}
 
-		internal XRect GetXTextRectangle(PdfPage page, XGraphics gfx, string text, XFont font)
+		internal XRect GetXTextRectangle(PdfPage page, XGraphics gfx, string text, XFont font, int lines = 1)
 		{
 			XUnit mar_left = XUnit.FromMillimeter(MarginLeft);
 			XUnit mar_top = XUnit.FromMillimeter(MarginTop);
@@ -501,7 +501,7 @@ namespace Quaretix.InShop.Utils.Pdf
 			squareL = shiftX;
 			XUnit squareW = (XUnit)textSize.Width;
 			squareT = (XUnit)Shift.Y;
-			XUnit squareH = (XUnit)textSize.Height;
+			XUnit squareH = (XUnit)(textSize.Height * lines);
 
 			XUnit pw = page.Width;
 			XUnit ph = page.Height;
@@ -799,13 +799,13 @@ namespace Quaretix.InShop.Utils.Pdf
 
 			if ((stringFormat.LineAlignment == XLineAlignment.Center) && (textToAdd.Length > 1))
 			{
-				pos = new XPoint(pos.X, pos.Y - height / 2 * textToAdd.Length / 2);
+				pos = new XPoint(pos.X, pos.Y - height * (textToAdd.Length - 1) / 2);
 			}
 
 
 			if (setting.UseBackground)
 			{
-				XRect net = setting.GetXTextRectangle(pp, gfx, string.Join("\r\n", textToAdd), font);
+				XRect net = setting.GetXTextRectangle(pp, gfx, longestText, font, textToAdd.Length);
 				net.Inflate(3, 3);
 
 				XColor colB = XColor.FromArgb(setting.BackgroundColor.A, setting.BackgroundColor.R, setting.BackgroundColor.G, setting.BackgroundColor.B);
