@@ -40,8 +40,17 @@ public class AsyncCache<TKey, TValue>
 	{
 		// Get existing task or create new one atomically
 		var lazyTask = _cache.GetOrAdd(key, k => new Lazy<Task<TValue>>(() => callLoader(k)));
-		// Wait for task completion
-		var value = await lazyTask.Value;
+		// Wait for task completion; a failed load leaves the cache, so the next request loads again
+		TValue value;
+		try
+		{
+			value = await lazyTask.Value;
+		}
+		catch
+		{
+			((ICollection<KeyValuePair<TKey, Lazy<Task<TValue>>>>)_cache).Remove(new KeyValuePair<TKey, Lazy<Task<TValue>>>(key, lazyTask));
+			throw;
+		}
 		// Update usage order
 		await UpdateUsageOrderAsync(key);
 		// Enforce cache size limit
@@ -98,6 +107,9 @@ public class AsyncCache<TKey, TValue>
 				{
 					var lastKey = _usageOrder.Last.Value;
 					_usageOrder.RemoveLast();					
+					// A load still pending stays cached: it may wait for this lock, and its caller puts the key first when done
+					if (_cache.TryGetValue(lastKey, out Lazy<Task<TValue>> pending) && pending.IsValueCreated && !pending.Value.IsCompleted)
+						continue;
 					// Check if key still in cache in case it was evicted
 					if (_cache.TryRemove(lastKey, out Lazy<Task<TValue>> lazy))
 					{

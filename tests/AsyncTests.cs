@@ -24,7 +24,8 @@ namespace Quaretix.InShop.Utils.Tests
             var made = new ConcurrentBag<Resource>();
             var cache = new AsyncCache<int, Resource>(async key =>
             {
-                loads.AddOrUpdate(key, 1, (k, n) => n + 1);
+                if (loads.AddOrUpdate(key, 1, (k, n) => n + 1) == 1 && key < 0)
+                    throw new InvalidOperationException("first load fails");
                 await Task.Delay(10);
                 var r = new Resource { Key = key };
                 made.Add(r);
@@ -46,6 +47,19 @@ namespace Quaretix.InShop.Utils.Tests
             await cache.GetAsync(1);
             Assert.Equal(2, loads[1]);
             Assert.Equal(1, loads[12]);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => cache.GetAsync(-1));
+            Assert.Equal(-1, (await cache.GetAsync(-1)).Key);
+
+            // Many callers with every entry evicted: a load still pending is not awaited under the cache's lock.
+            var busy = new AsyncCache<int, Resource>(async key => { await Task.Yield(); return new Resource { Key = key }; }, 0, loaderThreadSafe);
+            Task all = Task.WhenAll(Enumerable.Range(0, 8).Select(worker => Task.Run(async () =>
+            {
+                var random = new Random(worker);
+                for (int i = 0; i < 1000; i++)
+                    await busy.GetAsync(random.Next(20));
+            })));
+            Assert.Same(all, await Task.WhenAny(all, Task.Delay(10000)));
         }
 
         [Fact]
