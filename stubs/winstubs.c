@@ -156,24 +156,22 @@ void *LocalFree(void *mem)
     return NULL;
 }
 
-/* The SID must outlive both the caller's buffer and the token: it lives here, one per process. */
-static unsigned char token_user_sid[SID_LENGTH];
-
+/* As on Windows, the SID lies in the caller's buffer, after the TOKEN_USER that points at it. */
 int GetTokenInformation(void *token, int infoClass, void *info, int length, int *needed)
 {
-    *needed = sizeof(TOKEN_USER);
+    *needed = sizeof(TOKEN_USER) + SID_LENGTH;
     if (infoClass != 1 /* TokenUser */) {
         errno = ERROR_INVALID_PARAMETER;
         return 0;
     }
-    if (length < (int)sizeof(TOKEN_USER)) {
+    if (length < *needed) {
         errno = ERROR_INSUFFICIENT_BUFFER;
         return 0;
     }
-    make_sid(token_user_sid, ((TOKEN *)token)->uid);
     TOKEN_USER *user = info;
-    user->sid = token_user_sid;
+    user->sid = (unsigned char *)info + sizeof(TOKEN_USER);
     user->attributes = 0;
+    make_sid(user->sid, ((TOKEN *)token)->uid);
     return 1;
 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using Quaretix.Utils;
 using Xunit;
 
@@ -24,6 +25,7 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal(domain + "\\" + name, ProcessInfo.ExGetUserNameByPID(process));
             Assert.True(ProcessInfo.DumpUserInfo(process.Handle, out IntPtr sid));
             Assert.NotEqual(IntPtr.Zero, sid);
+            Marshal.FreeHGlobal(sid);
         }
     }
 }

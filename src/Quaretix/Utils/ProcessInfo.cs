@@ -66,7 +66,11 @@ namespace Quaretix.Utils
 				if (Result)
 				{
 					TokenUser = (TOKEN_USER)Marshal.PtrToStructure(InfoBuffer, typeof(TOKEN_USER));
-					SID = TokenUser.User.Sid;
+					// the SID lies in InfoBuffer, freed below: hand on a copy, which the caller frees with Marshal.FreeHGlobal
+					byte[] sidBytes = new byte[GetLengthSid(TokenUser.User.Sid)];
+					Marshal.Copy(TokenUser.User.Sid, sidBytes, 0, sidBytes.Length);
+					SID = Marshal.AllocHGlobal(sidBytes.Length);
+					Marshal.Copy(sidBytes, 0, SID, sidBytes.Length);
 				}
 				return Result;
 			}
@@ -228,11 +232,13 @@ namespace Quaretix.Utils
 						}
 						finally
 						{
+							Marshal.FreeHGlobal(pSid);
 							pSid = IntPtr.Zero;
 						}
 						GetNameFromSID(ssid, out domain, out name);
 						return;
 					}
+					retry--;
 				}
 				catch (Exception)
 				{
