@@ -123,6 +123,7 @@ namespace Quaretix.InShop.Utils.Tests
 
             JSONObject order = (JSONObject)json["Order"];
             Assert.Equal(7, order.GetValue2<int>("Id"));
+            Assert.Equal(7, order.GetValue2<int?>("Id"));
             Assert.Equal(3L, json.GetValue2<long>("Count"));
             Assert.Equal("3", json.GetValue2<string>("Count"));
             Assert.Equal(-1, order.GetValue2("Missing", -1));
@@ -167,14 +168,14 @@ namespace Quaretix.InShop.Utils.Tests
                 { "words", new[] { "x", "y" } },
                 { "list", new List<object> { 1, "b" } },
                 { "child", new Dictionary<string, object> { { "x", 1 } } },
-                { "product", new Product { Name = "P", Price = 2.5m, Added = new DateTime(2024, 1, 2, 3, 4, 5) } },
+                { "product", new Product { Name = "P", Price = 2.125m, Added = new DateTime(2024, 1, 2, 3, 4, 5) } },
                 { "tagged", new Tagged() },
             });
 
             string text = json.ToString();
             Assert.Contains("\r\n", text);
             Assert.Contains("\"name\": \"a \\\"quoted\\\"\\n\\\\ text\"", text);
-            Assert.Contains("\"Price\": 2.50", text);
+            Assert.Contains("\"Price\": 2.125", text);
             Assert.Contains("\"Added\": \"2024-01-02T03:04:05.0000000\"", text);
 
             JSONObject back = JSONParser.Parse2(text);

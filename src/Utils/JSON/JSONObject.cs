@@ -273,6 +273,9 @@ namespace Quaretix.InShop.Utils.JSON
 								Debug.Assert(true, "Incomplete entity: \\" + entity + c.ToString(), @"Found character '" + c.ToString()
 									+ "' which terminates entity '\\" + entity + c.ToString()
 									+ "' and cannot be translated. Work will go-on anyway.");
+								// keep the unknown escape as it is written and go on
+								strBuilder.Append(translateEntity(c));
+								entityOpened = false;
 							}
 						}
 					}
@@ -604,7 +607,7 @@ namespace Quaretix.InShop.Utils.JSON
 				else if (itemValue is float)
 					strValue = ((float)itemValue).ToString("r").Replace(",", ".");
 				else if (itemValue is decimal)
-					strValue = ((decimal)itemValue).ToString("f").Replace(",", ".");
+					strValue = ((decimal)itemValue).ToString().Replace(",", ".");
 				else if (itemValue is bool)
 				{
 					bool boolValue = (bool)itemValue;
@@ -766,7 +769,7 @@ namespace Quaretix.InShop.Utils.JSON
 			if (!string.IsNullOrEmpty(itemName))
 			{
 				// create node
-				XmlNode node = doc.CreateElement(itemName);
+				XmlNode node = doc.CreateElement(XmlConvert.EncodeLocalName(itemName));
 				// check nested values
 				if (itemValue != null)
 				{
@@ -825,10 +828,10 @@ namespace Quaretix.InShop.Utils.JSON
 				{
 					return (T)(object)value.ToString();
 				}
-				else if (!valueType.IsGenericType)
+				else if (!valueType.IsGenericType || Nullable.GetUnderlyingType(valueType) != null)
 				{
-					// Jednoduchý typ → převést přes ChangeType
-					return (T)Convert.ChangeType(value, valueType);
+					// Jednoduchý typ (i Nullable) → převést přes ChangeType
+					return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(valueType) ?? valueType);
 				}
 				else if (valueType.IsGenericType &&
 						 valueType.GetGenericTypeDefinition() == typeof(List<>))
