@@ -154,6 +154,10 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal("ArgumentException:inner text" + Environment.NewLine + ". OUTER1:InvalidOperationException:outer text",
                 StaticFunctions.ExceptionsToString(outer, true, false, false));
             Assert.Equal("Exception:", StaticFunctions.ExceptionToString(new Exception(), false, false));
+            var mail = new Exception("mail", inner);
+            mail.Data["inner"] = inner;
+            Assert.Equal("Exception:mail,Data={inner=ArgumentException:inner text}" + Environment.NewLine + ". INNER1:ArgumentException:inner text",
+                StaticFunctions.ExceptionsToString(mail, false, true, false));
             Assert.Equal("NULL", StaticFunctions.ExceptionToString(null, true, true));
 
             string shortened = StaticFunctions.ExceptionToString(new TracedException("failed"), false, true);
@@ -186,6 +190,9 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.True(StaticFunctions.ExceptionDeepSearch(outer, "TracedException", true, false, false, false, false, false, null));
             Assert.True(StaticFunctions.ExceptionDeepSearch(outer, "Program.cs", false, false, false, true, false, false, null));
             Assert.False(StaticFunctions.ExceptionDeepSearch(null, "x", true, true, true, true, true, true, null));
+            var mail = new Exception("mail", inner);
+            mail.Data["inner"] = inner;
+            Assert.False(StaticFunctions.ExceptionDeepSearch(mail, "absent", false, true, false, false, true, false, null));
             Assert.Throws<ArgumentException>(() => StaticFunctions.ExceptionDeepSearch(outer, "", true, true, true, true, true, true, null));
         }
 

@@ -61,6 +61,7 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal("d", StaticFunctions.GetAttributeValue(order, "none", "d"));
             Assert.Equal(7, StaticFunctions.GetNodeValue(root, "order/missing", 7));
             Assert.Equal(int.MinValue, StaticFunctions.GetNodeValue(root, "order/missing", typeof(int)));
+            Assert.Equal((short)0, StaticFunctions.GetNodeValue(root, "order/missing", typeof(short)));
             Assert.Equal(string.Empty, StaticFunctions.GetNodeValue(root, "missing"));
             Assert.Equal(string.Empty, StaticFunctions.GetNodeValueWithAttr(root, "order/item", "type", "c"));
             Assert.Null(StaticFunctions.GetNodeEx(root, "order/none"));

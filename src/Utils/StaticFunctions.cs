@@ -471,7 +471,7 @@ namespace Quaretix.InShop.Utils
             if (propType == typeof(int))
                 return INT_NULL_VALUE;
             else if (propType == typeof(Int16))
-                return SMALLINT_NULL_VALUE;
+                return (Int16)SMALLINT_NULL_VALUE;
             else if (propType == typeof(string))
                 return string.Empty;
             else if (propType == typeof(DateTime))
@@ -1259,7 +1259,8 @@ namespace Quaretix.InShop.Utils
                                     {
                                         if (E.Data[Key] is Exception)    //  Winform SMTP client is sending inner exception into Data + HelpLink stuff.
                                         {
-                                            ExceptionToString((Exception)E.Data[Key], IncludeData, ShortenStackTrace, Result, ProcessedExceptionsList);
+                                            //  A copy of the list: the same exception may come again as the inner exception.
+                                            ExceptionToString((Exception)E.Data[Key], IncludeData, ShortenStackTrace, Result, ProcessedExceptionsList == null ? null : new List<Exception>(ProcessedExceptionsList));
                                         }
                                         else if (E.Data[Key] is object[])   //  Some files adds array of string to exception Data with key UserLine#. The problem is, no ToString() methon is defined so it returns just a type name. Will iterate elements and return them.
                                         {
@@ -1813,9 +1814,10 @@ namespace Quaretix.InShop.Utils
                             if (Value is Exception)
                             {
                                 //  There can be exceptions in the Value property
+                                //  (a copy of the list: the same exception may come again as the inner exception)
                                 if (ExceptionDeepSearch((Exception)Value, StringToSearchFor,
                                     IncludeFullName, IncludeMessage, IncludeSource, IncludeStackTrace, IncludeData, IgnoreCase,
-                                    MaxDepth - 1, ProcessedExceptionsList))
+                                    MaxDepth - 1, ProcessedExceptionsList == null ? null : new List<Exception>(ProcessedExceptionsList)))
                                     return true;
                             }
 
@@ -1862,6 +1864,8 @@ namespace Quaretix.InShop.Utils
 
         private static bool IsSubstring(string Substring, string WholeString, bool IgnoreCase)
         {
+            if (WholeString == null)
+                return false;
             if (IgnoreCase)
             {
                 return WholeString.ToUpper().Contains(Substring.ToUpper());
@@ -1928,6 +1932,7 @@ namespace Quaretix.InShop.Utils
             if (rg != null)
             {
                 object res = rg.GetValue(name);
+                rg.Close();
                 return res;
             }
 
