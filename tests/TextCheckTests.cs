@@ -41,6 +41,10 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.Equal(new[] { 1, 2 }, numbers);
             Assert.True(numbers.Contains(2));
             Assert.False(numbers.Contains(3));
+            numbers.Clear();
+            numbers.Add(2);
+            Assert.Equal(new[] { 2 }, numbers);
+            Assert.False(numbers.Contains(1));
         }
     }
 }

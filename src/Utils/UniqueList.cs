@@ -89,6 +89,12 @@ namespace Quaretix.InShop.Utils
             }
         }
 
+        public new void Clear()
+        {
+            base.Clear();
+            _uniqTable.Clear();
+        }
+
         HashSet<T> _uniqTable = new HashSet<T>();
     }
 }
