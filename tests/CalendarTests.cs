@@ -35,6 +35,9 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.False(new WorkingDays("PL").IsWorkDay(D(2024, 5, 3)));
             Assert.False(new WorkingDays("DEU").IsWorkDay(D(2024, 10, 3)));
             Assert.True(new WorkingDays("DE").IsWorkDay(corpusChristi));
+            Assert.False(new WorkingDays("DE").IsWorkDay(whitMonday));
+            Assert.False(new WorkingDays("DE").IsWorkDay(D(2024, 5, 9)));
+            Assert.False(new WorkingDays("AU").IsWorkDay(D(2024, 5, 9)));
             Assert.False(new WorkingDays("AUT").IsWorkDay(whitMonday));
             Assert.False(new WorkingDays("AU").IsWorkDay(D(2023, 10, 26)));
             Assert.True(new WorkingDays("AU").IsWorkDay(goodFriday));

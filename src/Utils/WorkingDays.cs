@@ -135,6 +135,8 @@ namespace Quaretix.InShop.Utils
                 case "DEU":
                     _Holidays = WorkingDays.publicHolidaysDE;
                     _IsEasternFridayFree = true;
+                    _IsWhiteMondayFree = true;
+                    _IsAscensionDayFree = true;
                     break;
                 case "AU":
                 case "AUT":
@@ -142,6 +144,7 @@ namespace Quaretix.InShop.Utils
                     _IsEasternFridayFree = false;
                     _IsWhiteMondayFree = true;
                     _IsCorpusChristyFree = true;
+                    _IsAscensionDayFree = true;
                     break;
                 case "HU":
                 case "HUN":
@@ -226,7 +229,7 @@ namespace Quaretix.InShop.Utils
                 delim = '/';
                 firstDayThenMonth = false;
             }
-            string[] dd = holidays.Split(new char[]{',', '|' }) ;
+            string[] dd = holidays.Split(new char[]{',', '|' }, StringSplitOptions.RemoveEmptyEntries) ;
             List<string> list = new List<string>();
             foreach (string sd in dd)
             {
