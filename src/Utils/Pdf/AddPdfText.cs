@@ -781,7 +781,8 @@ namespace Quaretix.InShop.Utils.Pdf
 		private static void addTextOnPage(PdfPage pp, XPdfFontOptions xFontOptions, XGraphics gfx, string[] textToAdd, AddPdfTextSetting setting)
 		{
 			double fs = setting.Font.Size;
-			XFont font = new XFont(new Font(setting.Font.FontFamily.Name, (float)fs, setting.Font.Style, GraphicsUnit.World), xFontOptions);
+			Font gdiFont = new Font(setting.Font.FontFamily.Name, (float)fs, setting.Font.Style, GraphicsUnit.World);
+			XFont font = new XFont(gdiFont, xFontOptions);
 
 			Tuple<XPoint, XStringFormat> xLoc = setting.GetXTextPosition(pp);
 			XPoint pos = xLoc.Item1;
@@ -831,6 +832,7 @@ namespace Quaretix.InShop.Utils.Pdf
 				gfx.DrawString(ss, font, brush, pos, stringFormat);
 				pos = new XPoint(pos.X, pos.Y + direction * height);
 			}
+			gdiFont.Dispose();
 		}
 	}
 
