@@ -106,6 +106,7 @@ namespace Quaretix.InShop.Utils.Tests
             Assert.EndsWith(".down", unnamed);
             downloader.Download(_server.BaseUrl + "missing/x.jpg", dirA);
             downloader.Download(new Uri(_server.BaseUrl + "missing/y"), dirA, "y", FileDownloader.eDownloadType.WebRequest_Async, 5000);
+            downloader.Download(new Uri(_server.BaseUrl + "missing/y"), dirB, "y", FileDownloader.eDownloadType.WebRequest_Async, 5000);
 
             Assert.True(await downloader.WaitForAllDownloadedAsync(TimeSpan.FromSeconds(20)));
             Assert.True(downloader.IsAllDownloaded());

@@ -49,11 +49,11 @@ namespace Quaretix.InShop.Misc.Utils
 
         private ConcurrentDictionary<string, string> _fileErrors = new ConcurrentDictionary<string, string>();
         /// <summary>
-        /// The key is the absolute address, compared without regard to case. The list holds every
+        /// The key is the absolute address, compared as written. The list holds every
         /// target asked for that address, and its first entry is the file that is actually
         /// downloaded.
         /// </summary>
-        private ConcurrentDictionary<string, List<FileHolder>> _htFiles = new ConcurrentDictionary<string, List<FileHolder>>(StringComparer.CurrentCultureIgnoreCase);
+        private ConcurrentDictionary<string, List<FileHolder>> _htFiles = new ConcurrentDictionary<string, List<FileHolder>>(StringComparer.Ordinal);
         private LockBool _IsAllDownloaded = new LockBool(true);
         private bool _Async = false;
         private bool _IsDownloadCalled = false;
@@ -197,8 +197,10 @@ namespace Quaretix.InShop.Misc.Utils
                         // completion arrives later through the callbacks.
                         return fileFullName;
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        _lastError = e.Message;
+                        _fileErrors.TryAdd(uri.AbsoluteUri, e.ToString());
                         _cFile.Dec();
                         _htFiles.TryRemove(uri.AbsoluteUri, out List<FileHolder> holder);
                         if (DownloadFilesCountChanged != null)
@@ -237,6 +239,9 @@ namespace Quaretix.InShop.Misc.Utils
                 if (targets.Count > 1)
                 {
                     string source = targets[0].FileName;
+                    // A failed download left no file to copy; its error is in Errors.
+                    if (!File.Exists(source))
+                        continue;
                     for (int i = 1; i < targets.Count; i++)
                     {
                         var targetFile = targets[i].FileName; 
@@ -378,6 +383,7 @@ namespace Quaretix.InShop.Misc.Utils
             try
             {
                 fileURL = ((WebClient)sender).QueryString["InternalFileURL"];
+                ((WebClient)sender).Dispose();
             }
             catch
             {
