@@ -65,7 +65,16 @@ public class DownloadManager : IDisposable
     public int Completed { get => _completed; private set => _completed = value; }
     public int InProgress { get => _inProgress; private set => _inProgress = value; }
     public int WithError { get => _withError; private set => _withError = value; }
-    public string UserAgent { get => _userAgent; set => _userAgent = value; }
+    public string UserAgent
+    {
+        get => _userAgent;
+        set
+        {
+            _userAgent = value;
+            _httpClient.DefaultRequestHeaders.UserAgent.Clear();
+            _httpClient.DefaultRequestHeaders.UserAgent.ParseAdd(value);
+        }
+    }
     public short MaxParallel { get => _maxParallel; private set => _maxParallel = value; }
     public event EventHandler<DownloadCompletedEventArgs>? DownloadCompleted;
 
@@ -115,6 +124,7 @@ public class DownloadManager : IDisposable
         // in the channel before WhenAll finishes.
         _channel.Writer.TryComplete();
         await Task.WhenAll(_workers);
+        _httpClient.Dispose();
         GC.SuppressFinalize(this);
     }
     private void CloseChannel()
@@ -152,6 +162,7 @@ public class DownloadManager : IDisposable
                     return;
               
                 Interlocked.Increment(ref _inProgress);
+                bool counted = false;
                 try
                 {
                     // Returns the file name with its extension, such as "1234.jpg". It returns an
@@ -160,6 +171,7 @@ public class DownloadManager : IDisposable
                     string path = await DownloadAsync(item.Url, item.FilePath);
                     Interlocked.Increment(ref _completed);
                     Interlocked.Decrement(ref _inProgress);
+                    counted = true;
                     // Both callbacks run on the worker's thread-pool thread.
                     item.OnCompleted?.Invoke(path);
                     DownloadCompleted?.Invoke(this,
@@ -172,6 +184,9 @@ public class DownloadManager : IDisposable
                 }
                 catch (Exception ex)
                 {
+                    // A callback that throws after the download was counted is no failed download.
+                    if (counted)
+                        continue;
                     Interlocked.Increment(ref _withError);
                     Interlocked.Decrement(ref _inProgress);
                     DownloadCompleted?.Invoke(this,
@@ -211,7 +226,7 @@ public class DownloadManager : IDisposable
 
         // Zajistíme složku
         string? dir = Path.GetDirectoryName(fullPath);
-        if (!Directory.Exists(dir))
+        if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
         {
             Directory.CreateDirectory(dir);
         }
