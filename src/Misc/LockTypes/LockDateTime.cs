@@ -6,26 +6,26 @@ namespace Quaretix.InShop.Misc.LockTypes
 	public class LockDateTime
 	{
 		private long _value;
-		private long C_ms1;
+		private long _ticksPerMillisecond;
 		public LockDateTime()
 		{
 			_value = DateTime.MinValue.Ticks;
-			C_ms1 = 0;
-			C_ms1 = TimeSpan.TicksPerMillisecond;
+			_ticksPerMillisecond = 0;
+			_ticksPerMillisecond = TimeSpan.TicksPerMillisecond;
 		}
 		public LockDateTime(long ticks)
 		{
 			_value = DateTime.MinValue.Ticks;
-			C_ms1 = 0;
-			C_ms1 = TimeSpan.TicksPerMillisecond;
+			_ticksPerMillisecond = 0;
+			_ticksPerMillisecond = TimeSpan.TicksPerMillisecond;
 
 			_value = ticks;
 		}
 		public LockDateTime(DateTime dt)
 		{
 			_value = DateTime.MinValue.Ticks;
-			C_ms1 = 0;
-			C_ms1 = TimeSpan.TicksPerMillisecond;
+			_ticksPerMillisecond = 0;
+			_ticksPerMillisecond = TimeSpan.TicksPerMillisecond;
 			_value = dt.Ticks;
 		}
 
@@ -53,22 +53,22 @@ namespace Quaretix.InShop.Misc.LockTypes
 
 		public void AddHours(int hours)
 		{
-			_ = Interlocked.Add(ref _value, (long)hours * 60 * 60 * 1000 * C_ms1);
+			_ = Interlocked.Add(ref _value, (long)hours * 60 * 60 * 1000 * _ticksPerMillisecond);
 		}
 
 		public void SubHours(int hours)
 		{
-			_ = Interlocked.Add(ref _value, (long)hours * 60 * 60 * 1000 * C_ms1 * -1);
+			_ = Interlocked.Add(ref _value, (long)hours * 60 * 60 * 1000 * _ticksPerMillisecond * -1);
 		}
 
 		public void AddMilliseconds(int milliseconds)
 		{
-			_ = Interlocked.Add(ref _value, milliseconds * C_ms1);
+			_ = Interlocked.Add(ref _value, milliseconds * _ticksPerMillisecond);
 		}
 
 		public void SubMilliseconds(int milliseconds)
 		{
-			_ = Interlocked.Add(ref _value, milliseconds * C_ms1 * -1);
+			_ = Interlocked.Add(ref _value, milliseconds * _ticksPerMillisecond * -1);
 		}
 
 		public void AddTicks(long ticks)
