@@ -61,7 +61,7 @@ namespace Quaretix.InShop.Misc.Utils
         /// Each FileDownloader waits on its own handle. It starts signalled, is reset when a
         /// download is queued, and is set again when the counts meet.
         /// </summary>
-        private ManualResetEvent _AllDonwloaded = new System.Threading.ManualResetEvent(true);
+        private ManualResetEvent _AllDownloaded = new System.Threading.ManualResetEvent(true);
         public FileDownloader()
         {
         }
@@ -100,13 +100,13 @@ namespace Quaretix.InShop.Misc.Utils
         /// </summary>
         private class DownloadAsyncObject
         {
-            public DownloadAsyncObject(object o1, object o2)
+            public DownloadAsyncObject(WebRequest request, string filePath)
             {
-                Object1 = o1;
-                Object2 = o2;
+                Request = request;
+                FilePath = filePath;
             }
-            public object Object1 { get; private set; }
-            public object Object2 { get; private set; }
+            public WebRequest Request { get; private set; }
+            public string FilePath { get; private set; }
             public object UserData { get; set; }
         }
         
@@ -165,7 +165,7 @@ namespace Quaretix.InShop.Misc.Utils
                         _cFile.Inc();
                         // The reset happens before the transfer starts, so a completion callback
                         // can only set the handle after it.
-                        _AllDonwloaded.Reset();
+                        _AllDownloaded.Reset();
                         _IsAllDownloaded.Change(false);
                         _htFiles.TryAdd(uri.AbsoluteUri, new List<FileHolder>(new FileHolder[] { new FileHolder(fileFullName,userData) }));
                         if (DownloadFilesCountChanged != null)
@@ -209,7 +209,7 @@ namespace Quaretix.InShop.Misc.Utils
                         }
                         if (_cFile.Int == _cFileDownloaded.Int)
                         {
-                            _AllDonwloaded.Set();
+                            _AllDownloaded.Set();
                             _IsAllDownloaded.Change(true);
                         }
                         return string.Empty;
@@ -310,7 +310,7 @@ namespace Quaretix.InShop.Misc.Utils
             {
                 if (bIsAllDownloaded)
                 {
-                    _AllDonwloaded.Set();
+                    _AllDownloaded.Set();
                     _IsAllDownloaded.Change(true);
                 }
             }
@@ -366,7 +366,7 @@ namespace Quaretix.InShop.Misc.Utils
             {
                 if (isLastFile)
                 {
-                    _AllDonwloaded.Set();
+                    _AllDownloaded.Set();
                     _IsAllDownloaded.Change(true);
                 }
             }
@@ -411,9 +411,9 @@ namespace Quaretix.InShop.Misc.Utils
                     (DownloadAsyncObject)asyncResult.AsyncState;
                 userData = downObject.UserData;
 
-                WebRequest webRequest = (WebRequest)downObject.Object1;
+                WebRequest webRequest = downObject.Request;
                 URL = webRequest.RequestUri.ToString();
-                string filePath = (string)downObject.Object2;
+                string filePath = downObject.FilePath;
 
                 WebResponse webResponse = webRequest.EndGetResponse(asyncResult);
                 using (Stream responseStream = webResponse.GetResponseStream())
@@ -446,11 +446,11 @@ namespace Quaretix.InShop.Misc.Utils
         }
         public bool WaitingForAllDownloaded()
         {
-            return _AllDonwloaded.WaitOne();
+            return _AllDownloaded.WaitOne();
         }
         public bool WaitingForAllDownloaded(TimeSpan timeout)
         {
-            return _AllDonwloaded.WaitOne(timeout);
+            return _AllDownloaded.WaitOne(timeout);
         }
         /// <summary>
         /// Polls the handle with a 1 ms wait every 50 ms, so an abort request can end the wait
