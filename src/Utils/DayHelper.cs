@@ -99,24 +99,23 @@ namespace Quaretix.InShop.Utils
 
             int year = YearToCheck;
             int a = year % 19;
-            int b = (int)year / 100;
-            int c = (int)year % 100;
-            int e = (int)b / 4;
-            int f = (int)b % 4;
-            int g = (int)(b + 8) / 25;
-            int h = (int)(b - g + 1) / 3;
-            int i = (int)(19 * a + b - e - h + 15) % 30;
-            int j = (int)c / 4;
+            int b = year / 100;
+            int c = year % 100;
+            int e = b / 4;
+            int f = b % 4;
+            int g = (b + 8) / 25;
+            int h = (b - g + 1) / 3;
+            int i = (19 * a + b - e - h + 15) % 30;
+            int j = c / 4;
             int k = c % 4;
-            int l = (int)(32 + 2 * f + 2 * j - i - k) % 7;
-            int m = (int)(a + 11 * i + 22 * l) / 451;
-            int os41 = (i + l - 7 * m + 114) / 31;
-            int os42 = 1 + (int)(((i + l - 7 * m + 114) % 31));
+            int l = (32 + 2 * f + 2 * j - i - k) % 7;
+            int m = (a + 11 * i + 22 * l) / 451;
+            int month = (i + l - 7 * m + 114) / 31;
+            int day = 1 + (i + l - 7 * m + 114) % 31;
 
 
 
-            DateTime rv = new DateTime(YearToCheck, os41, os42);
-            return rv;
+            return new DateTime(YearToCheck, month, day);
 
         }
 
