@@ -64,7 +64,7 @@ namespace Quaretix.InShop.Utils
         private static List<string> splitToWords(string text)
         {
             List<string> words = new List<string>();
-            string[] arr = text.Split(new char[] { ' ','.', ',', '-', '/', '?', '!', '"', ')', '(', '<', '>', '=', ';', (char)0x2A });
+            string[] arr = text.Split(new char[] { ' ','.', ',', '-', '/', '?', '!', '"', ')', '(', '<', '>', '=', ';', '*' });
             foreach (var word in arr)
             {
                 if (word != null && !string.IsNullOrEmpty(word.Trim()))
@@ -152,7 +152,7 @@ namespace Quaretix.InShop.Utils
         private static string[] XSSWords = {"script", "src", "svg", "onload", "eval"};
         private static string[] XSSExpressions = {"<script", "src=", "<svg", "<iframe", "<embed", "<object", "onload=", "eval("};
 
-        private static char[] SQLChars = { (char)0x27, (char)0x2A, (char)0x3D, (char)0x3B, (char)0x28, (char)0x29, (char)0x7C, (char)0x5C };
+        private static char[] SQLChars = { '\'', '*', '=', ';', '(', ')', '|', '\\' };
 
         // 9) XSS-style patterns: <script>, <svg>, onload=, etc.
         private static readonly Regex XssRegex = new Regex(

@@ -477,7 +477,7 @@ namespace Quaretix.InShop.Utils
             else if (propType == typeof(DateTime))
                 return DateTime.MinValue;
             else if (propType == typeof(double))
-                return (double)-2147483648;
+                return (double)INT_NULL_VALUE;
             else if (propType == typeof(float))
                 return (float)-2147483647;
             else if (propType == typeof(bool))
@@ -644,7 +644,7 @@ namespace Quaretix.InShop.Utils
                         try
                         {
                             if (propertyValue == DBNull.Value || propertyValue.ToString() == string.Empty)
-                                result = (float)0F;
+                                result = 0F;
                             else
                                 result = Convert.ToSingle(propertyValue);
                         }
@@ -689,7 +689,7 @@ namespace Quaretix.InShop.Utils
                         try
                         {
                             if (propertyValue == DBNull.Value || propertyValue.ToString() == string.Empty)
-                                result = (int)0;
+                                result = 0;
                             else
                                 result = Convert.ToInt32(propertyValue);
                         }

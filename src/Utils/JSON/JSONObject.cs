@@ -322,7 +322,7 @@ namespace Quaretix.InShop.Utils.JSON
 					strOut += "\\\"";
 				else if (c == '\\')
 					strOut += "\\\\";
-				else if (c == (char)12)
+				else if (c == '\f')
 					strOut += "\\f";
 				else if (c == '\n')
 					strOut += "\\n";
