@@ -87,13 +87,12 @@ namespace Quaretix.Utils
 
 		static public bool DumpUserInfo(IntPtr pToken, out IntPtr SID)
 		{
-			int TOKEN_ALL_ACCESS = TOKEN_QUERY;
 			IntPtr lToken = IntPtr.Zero;
 			bool Result = false;
 			SID = IntPtr.Zero;
 			try
 			{
-				if (OpenProcessToken(pToken, TOKEN_ALL_ACCESS, ref lToken) == true)
+				if (OpenProcessToken(pToken, TOKEN_QUERY, ref lToken) == true)
 				{
 					Result = ProcessTokenToSid(lToken, out SID);
 					_ = CloseHandle(lToken);
@@ -226,8 +225,7 @@ namespace Quaretix.Utils
 							if (ConvertSidToStringSid(pSid, ref ssid) == false)
 							{
 								errcode = Marshal.GetLastWin32Error();
-								Exception csTex = new Exception(new Win32Exception(errcode).Message);
-								throw (csTex);
+								throw new Exception(new Win32Exception(errcode).Message);
 							}
 						}
 						finally
